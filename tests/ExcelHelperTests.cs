@@ -111,6 +111,29 @@ namespace Helpers.Tests
             Assert.Throws<ArgumentException>(() => excel.GetWorksheetAsObjects<Person>("Other"));
         }
 
+        [Fact]
+        public void LaunchOpensOnlyASavedWorkbook()
+        {
+            var excel = new ExcelHelper(Path.Combine(_folder, "launch.xlsx"), false);
+            excel.CreateSheet("People", _people);
+            excel.Launch();
+            excel.Save();
+
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "stubs", "xdg-open")))
+                root = root.Parent;
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(root.FullName, "stubs") + Path.PathSeparator + path);
+            try
+            {
+                excel.Launch();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
         public class Measure
         {
             public DateTime When { get; set; }

@@ -176,7 +176,7 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
         public void Launch()
         {
             if (_isSaved)
-                Process.Start(new ProcessStartInfo(this.FileName));
+                Process.Start(new ProcessStartInfo(this.FileName) { UseShellExecute = true });
         }
 
         public void Dispose()
