@@ -25,18 +25,6 @@ namespace Helpers.Tests
             Directory.Delete(_folder, true);
         }
 
-        private string WritePeople(string sheetName, string title = null)
-        {
-            string path = Path.Combine(_folder, sheetName + ".xlsx");
-            var excel = new ExcelHelper(path, false);
-            if (title == null)
-                excel.CreateSheet(sheetName, _people);
-            else
-                excel.CreateSheet(sheetName, title, _people);
-            excel.Save();
-            return path;
-        }
-
         [Fact]
         public void WritesAWorkbookFromLists()
         {
@@ -99,7 +87,12 @@ namespace Helpers.Tests
         [Fact]
         public void ReadsASheetBackAsObjects()
         {
-            var excel = new ExcelHelper(WritePeople("People", "Our people"), true);
+            string path = Path.Combine(_folder, "people.xlsx");
+            var writer = new ExcelHelper(path, false);
+            writer.CreateSheet("People", "Our people", _people);
+            writer.Save();
+
+            var excel = new ExcelHelper(path, true);
 
             var read = excel.GetWorksheetAsObjects<Person>("People").ToList();
 
