@@ -20,7 +20,7 @@ namespace WELVAVEX.Common.Utilities.Helpers
             Regex Spliter = new Regex(@"(['""][^""]+['""])\s*|([^\s]+)\s*", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
             MatchCollection MC = Spliter.Matches( Args );
-            string[] Arry = new string[MC.Count-1];
+            string[] Arry = new string[Math.Max(MC.Count-1, 0)];
 
             for ( int i = 1; i < MC.Count; i++ )
                 Arry[i-1] = MC[i].Value.Trim();
@@ -55,7 +55,7 @@ namespace WELVAVEX.Common.Utilities.Helpers
                 else
                 {
                     Name = m.Groups["name"].Value;
-                    Parameters.Add(Name, m.Groups["value"].Value.Trim(quotes));
+                    Parameters[Name] = m.Groups["value"].Value.Trim(quotes);
                 }
             }
         }

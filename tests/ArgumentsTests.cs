@@ -17,6 +17,7 @@ namespace Helpers.Tests
             Assert.False(args.HasValue("quiet"));
             Assert.False(args.Exists("missing"));
             Assert.Null(args["missing"]);
+            Assert.Equal("2", new Arguments(new[] { "-a", "1", "-A", "2" })["a"]);
         }
 
         [Fact]
@@ -27,6 +28,7 @@ namespace Helpers.Tests
             Assert.False(args.Exists("prog.exe"));
             Assert.Equal("my file.xlsx", args["file"]);
             Assert.True(args.Exists("v"));
+            Assert.False(new Arguments("").Exists("file"));
         }
 
         [Fact]
