@@ -131,6 +131,7 @@ namespace Helpers.Tests
         {
             public DateTime When { get; set; }
             public double Value { get; set; }
+            public int Count { get; set; }
         }
 
         [Fact]
@@ -147,7 +148,9 @@ namespace Helpers.Tests
                     ws.Cells[i + 2, 1].Value = serials[i];
                     ws.Cells[i + 2, 2].Value = 2.5;
                 }
-                ws.Tables.Add(ws.Cells["A1:B4"], "Dates");
+                ws.Cells["C1"].Value = "Count";
+                ws.Cells["C3"].Value = 7d;
+                ws.Tables.Add(ws.Cells["A1:C4"], "Dates");
                 helper.CreateSheet("Empty");
 
                 var read = helper.GetTableAsObjects<Measure>("Dates").ToList();
@@ -156,6 +159,8 @@ namespace Helpers.Tests
                 Assert.Equal(new DateTime(1900, 3, 1), read[1].When);
                 Assert.Equal(new DateTime(1900, 1, 1, 12, 0, 0), read[2].When);
                 Assert.Equal(2.5, read[0].Value);
+                Assert.Equal(0, read[0].Count);
+                Assert.Equal(7, read[1].Count);
                 Assert.Throws<ArgumentException>(() => helper.GetTableAsObjects<Measure>("Empty"));
 
                 ws.Cells["A2"].Value = 0.5;

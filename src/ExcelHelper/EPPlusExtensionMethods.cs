@@ -167,8 +167,8 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
             // table's columns from left to right.
             List<IGrouping<int, ExcelRangeBase>> rows = theCells.GroupBy(cell => cell.Start.Row).ToList();
 
-            //Assume the second row represents column data types
-            List<Type> types = rows.Skip(1).First().Select(rcell => rcell.Value?.GetType()).ToList();
+            //Assume each column's first non-blank data cell represents its data type
+            List<Type> types = rows.Skip(1).First().Select((rcell, idx) => rows.Skip(1).Select(r => r.ElementAt(idx).Value).FirstOrDefault(v => v != null)?.GetType()).ToList();
 
             //Assume first row has the column names
             var colnames = rows.First().Select((hcell, idx) => new { Name = hcell.Value.ToString(), index = idx })
@@ -185,9 +185,9 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
                         // index is the header position from before the Where filter, so it still
                         // points at the right cell in the row.
                         var val = row[colname.index];
-                        // The type comes from the first data row only. A null there sends every
-                        // row down the plain-copy branch, and a later non-double in a double
-                        // column fails the cast.
+                        // The type comes from the column's first non-blank data cell. A column
+                        // with no value goes down the plain-copy branch, and a later non-double
+                        // in a double column fails the cast.
                         var type = types[colname.index];
                         var prop = tprops.First(p => p.Name == colname.Name);
 
