@@ -9,9 +9,10 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
     /// <summary>
     /// A front end over EPPlusHelper that addresses sheets by name.
     /// </summary>
-    public class ExcelHelper
+    public class ExcelHelper : IDisposable
     {
         private readonly EPPlusHelper _epp;
+        private static bool _resolverRegistered;
 
         /// <summary>
         /// When loadExisting is true, the file is opened and its sheets are kept. When false, any
@@ -70,6 +71,11 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
 
         private void RegisterAssemblyResolver()
         {
+            // One handler serves every instance, so it is added only once.
+            if (_resolverRegistered)
+                return;
+            _resolverRegistered = true;
+
             AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
             {
                 // The resource name is the executing assembly's simple name, then the requested
@@ -169,6 +175,11 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
         public void Launch()
         {
             _epp.Launch();
+        }
+
+        public void Dispose()
+        {
+            _epp.Dispose();
         }
     }
 }
