@@ -102,12 +102,12 @@ namespace WELVAVEX.Common.Utilities.Helpers
             string copyright = string.Empty;
 
             //Attempt to get the assembly copyright
-            var ascompany = assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyCopyrightAttribute), false);
+            var copyrightAttributes = assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
 
             //If the copyright is not null set it, otherwise it is the empty string.
-            if (ascompany.Any())
+            if (copyrightAttributes.Any())
             {
-                copyright = ((AssemblyCopyrightAttribute)ascompany[0]).Copyright;
+                copyright = ((AssemblyCopyrightAttribute)copyrightAttributes[0]).Copyright;
             }
 
             //Return Copyright
@@ -135,9 +135,9 @@ namespace WELVAVEX.Common.Utilities.Helpers
             string appname = assemblyName.Name ?? string.Empty;
             string appversion = assemblyName.Version?.ToString() ?? string.Empty;
             string copyright;
-            if (assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false).FirstOrDefault() is AssemblyCopyrightAttribute trademarkAttribute)
+            if (assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false).FirstOrDefault() is AssemblyCopyrightAttribute copyrightAttribute)
             {
-                copyright = trademarkAttribute.Copyright;
+                copyright = copyrightAttribute.Copyright;
             }
             else
             {
