@@ -32,18 +32,18 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
         /// </summary>
         public static ExcelPicture AddImage(this ExcelWorksheet ws, int columnIndex, int rowIndex, string filePath)
         {
-            Bitmap imgY = new Bitmap(filePath);
+            Bitmap image = new Bitmap(filePath);
             ExcelPicture pic = null;
 
-            if (imgY != null)
+            if (image != null)
             {
-                pic = ws.Drawings.AddPicture("pic" + rowIndex.ToString() + columnIndex.ToString(), imgY);
+                pic = ws.Drawings.AddPicture("pic" + rowIndex.ToString() + columnIndex.ToString(), image);
                 pic.From.Column = columnIndex;
                 pic.From.Row = rowIndex;
 
-                //Pixel2MTU to compensate for the default row/column size
-                pic.From.ColumnOff = Pixel2MTU(2);
-                pic.From.RowOff = Pixel2MTU(2);
+                //Pixel2EMU to compensate for the default row/column size
+                pic.From.ColumnOff = Pixel2EMU(2);
+                pic.From.RowOff = Pixel2EMU(2);
 
                 // Two ints set the width and height in pixels, not a percentage.
                 pic.SetSize(100, 100);
@@ -52,7 +52,7 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
             return pic;
         }
 
-        private static int Pixel2MTU(this int pixels)
+        private static int Pixel2EMU(this int pixels)
         {
             // There are 9525 EMU per pixel at 96 DPI, so 2 pixels gives 19050.
             return pixels * 9525;
@@ -65,7 +65,7 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
             var myShape = ws.Drawings.AddShape("cs" + rowIndex.ToString() + colIndex.ToString(), shapeStyle);
             myShape.From.Column = colIndex;
             myShape.From.Row = rowIndex;
-            myShape.From.ColumnOff = Pixel2MTU(5);
+            myShape.From.ColumnOff = Pixel2EMU(5);
 
             myShape.SetSize(100, 100);
 
