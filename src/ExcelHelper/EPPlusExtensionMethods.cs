@@ -129,12 +129,12 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
         /// are skipped. A table with no data row throws at once. Bad cell values throw only when
         /// their row is enumerated, because the result is lazy.
         /// </summary>
-        public static IEnumerable<T> ConvertTableToObjects<T>(this OfficeOpenXml.Table.ExcelTable table) where T : new()
+        public static IEnumerable<T> ConvertTableToObjects<T>(this ExcelTable table) where T : new()
         {
             // Converts an Excel serial date to a DateTime. Serial 1 is 1900-01-01. Serials above
             // 60 lose one more day for the fictitious 29 Feb 1900, so 61 gives 1 Mar 1900. A
             // fractional part becomes the time of day.
-            Func<double, DateTime> convertDateTime = new Func<double, DateTime>(excelDate =>
+            Func<double, DateTime> convertDateTime = excelDate =>
             {
                 if (excelDate < 1)
                     throw new ArgumentException("Excel dates cannot be smaller than 0.");
@@ -147,7 +147,7 @@ namespace WELVAVEX.Common.Utilities.Helpers.ExcelHelper
                     excelDate = excelDate - 1;
 
                 return dateOfReference.AddDays(excelDate);
-            });
+            };
 
             List<PropertyInfo> tprops = new T().GetType().GetProperties().ToList();
 
